@@ -25,9 +25,7 @@ namespace BRIRIBEX.Redmine
 			this.FromAddress = FromAddress;
 			this.RedmineUrl = RedmineUrl;
 
-			// The suffix check assumes the URL is at least as long as "mail_handler"; a shorter
-			// URL makes Substring throw.
-			if(RedmineUrl.Substring(RedmineUrl.Length - PostURL.Length, PostURL.Length) != "mail_handler")
+			if(!RedmineUrl.EndsWith(PostURL))
 			{
 				if(RedmineUrl.Substring(RedmineUrl.Length - 1, 1) != @"/")
 				{
