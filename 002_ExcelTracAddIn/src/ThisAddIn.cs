@@ -426,9 +426,7 @@ namespace ExcelTracAddIn
         /// <param name="Cancel">キャンセル</param>
         private void Sheet1_BeforeDoubleClick(Microsoft.Office.Interop.Excel.Range Target, ref bool Cancel)
         {
-            // The header is read from ImportData, not TracData, so it depends on that sheet's
-            // column layout.
-            Excel.Range cells = (Excel.Range)ImportData .Cells[1, Target.Column];
+            Excel.Range cells = (Excel.Range)TracData.Cells[1, Target.Column];
 
             // 予定期限をダブルクリックした場合 カレンダ表示へ
             if (cells.Text.ToString() == "due_assign" || cells.Text.ToString() == "due_close")
