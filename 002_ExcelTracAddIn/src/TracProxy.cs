@@ -2,6 +2,19 @@ using System;
 using System.Net;
 using CookComputing.XmlRpc;
 
+namespace XmlRpcProxy
+{
+	/// <summary>
+	/// XML-RPC の接続先、認証、プロキシ
+	/// </summary>
+	public interface IService
+	{
+		string Url { get; set; }
+		ICredentials Credentials { get; set; }
+		IWebProxy Proxy { get; set; }
+	}
+}
+
 namespace TracProxy
 {
 	/// <summary>
@@ -13,10 +26,11 @@ namespace TracProxy
 		object[] GetTicket(int id);
 		int Create(string summary, string description, XmlRpcStruct attributes);
 		object[] Update(int id, string comment, XmlRpcStruct attributes);
+		object[] Update(int id, string comment);
 		XmlRpcStruct[] GetTicketFields();
 	}
 
-	public class TicketProxy : XmlRpcClientProtocol, ITicket
+	public class TicketProxy : XmlRpcClientProtocol, ITicket, XmlRpcProxy.IService
 	{
 		public int[] Query(string qstr)
 		{
@@ -36,6 +50,11 @@ namespace TracProxy
 		public object[] Update(int id, string comment, XmlRpcStruct attributes)
 		{
 			return (object[])Invoke("ticket.update", id, comment, attributes);
+		}
+
+		public object[] Update(int id, string comment)
+		{
+			return (object[])Invoke("ticket.update", id, comment);
 		}
 
 		public XmlRpcStruct[] GetTicketFields()

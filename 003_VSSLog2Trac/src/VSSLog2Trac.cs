@@ -6,7 +6,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
-using TracXmlRpc;
+using TracProxy;
 using XmlRpcProxy;
 
 namespace VSSLog2Trac
@@ -58,7 +58,7 @@ public class VSSLog2Trac : IVSSEventHandler, IVSSEvents
     public void RegisterTicket(string vssAction, string vssComment, TracInfo tracInfo, VSSItem vssItem)
     {
 
-        string address = tracInfo.URL;
+        string address = tracInfo.URL + TracInfo.SUBURL_LOGIN + "/xmlrpc";
 
         // 認証の設定
         NetworkCredential id = new NetworkCredential(tracInfo.UserId, tracInfo.Password);
