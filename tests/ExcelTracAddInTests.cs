@@ -35,37 +35,39 @@ namespace Tests
 			get { return (Excel.Worksheet)excel.Workbooks.Last().Worksheets[1]; }
 		}
 
-		private string Cell(int row, string header)
-		{
-			for (int column = 1; ; column++)
-			{
-				if (Sheet.Cells[1, column].Text.ToString() == header)
-				{
-					return Sheet.Cells[row, column].Text.ToString();
-				}
-			}
-		}
-
-		private void Set(int row, string header, string value)
+		private int Column(string header)
 		{
 			int column = 1;
 			while (Sheet.Cells[1, column].Text.ToString() != header)
 			{
 				column++;
 			}
-			Sheet.Cells[row, column].Value = value;
+			return column;
+		}
+
+		private string Cell(int row, string header)
+		{
+			return Sheet.Cells[row, Column(header)].Text.ToString();
+		}
+
+		private void Set(int row, string header, string value)
+		{
+			Sheet.Cells[row, Column(header)].Value = value;
+		}
+
+		private CommandBarButton Button(string caption)
+		{
+			return (CommandBarButton)Bar.Controls.Single(control => control.Caption == caption);
 		}
 
 		private System.Collections.Generic.List<string> Click(string caption, DialogResult answer = DialogResult.Yes)
 		{
-			CommandBarButton button = (CommandBarButton)Bar.Controls.Single(control => control.Caption == caption);
-			return Trac.Answering(button.Execute, form => form.DialogResult = answer);
+			return Trac.Answering(Button(caption).Execute, form => form.DialogResult = answer);
 		}
 
 		private void Configure(string password, bool verify)
 		{
-			CommandBarButton button = (CommandBarButton)Bar.Controls.Single(control => control.Caption == "設定");
-			Trac.Answering(button.Execute, form =>
+			Trac.Answering(Button("設定").Execute, form =>
 			{
 				form.Controls["comboUrl"].Text = Trac.Url;
 				form.Controls["textUserName"].Text = Trac.User;
@@ -87,7 +89,7 @@ namespace Tests
 			Assert.Equal(new[] { "新規作成", "ダウンロード", "アップロード", "設定" }, Bar.Controls.Select(control => control.Caption));
 			Assert.Equal(MsoBarPosition.msoBarFloating, Bar.Position);
 			string url = null;
-			Trac.Answering(((CommandBarButton)Bar.Controls[3]).Execute, form =>
+			Trac.Answering(Button("設定").Execute, form =>
 			{
 				url = form.Controls["comboUrl"].Text;
 				form.DialogResult = DialogResult.Cancel;
