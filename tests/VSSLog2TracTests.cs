@@ -14,7 +14,7 @@ namespace Tests
 	public class VSSLog2TracTests
 	{
 		private readonly int ticket = Trac.Tickets().Create("vss", "", new XmlRpcStruct());
-		private readonly VSSItem item = new VSSItem { Spec = "$/proj/a.cs", VersionNumber = 7, VSSVersion = 7 };
+		private readonly VSSItem item = new VSSItem { Spec = "$/proj/a.cs", VersionNumber = 7 };
 		private readonly IVSSEvents sink;
 
 		public VSSLog2TracTests()

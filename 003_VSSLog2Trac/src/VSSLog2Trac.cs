@@ -68,11 +68,11 @@ public class VSSLog2Trac : IVSSEventHandler, IVSSEvents
         ((IService)ip).Proxy = WebProxy.GetDefaultProxy();
 
         // The item's path is what goes into the note as the middle field.
-        string TimeStamp = vssItem.Spec;
-        string historyComment = vssItem.VersionNumber + "";
+        string spec = vssItem.Spec;
+        string version = vssItem.VersionNumber + "";
 
         // コメントに作業履歴
-        string comment = vssComment + Environment.NewLine + Environment.NewLine + vssAction + ":" + TimeStamp + ":" + historyComment;
+        string comment = vssComment + Environment.NewLine + Environment.NewLine + vssAction + ":" + spec + ":" + version;
 
 
         try
@@ -148,7 +148,6 @@ public class VSSLog2Trac : IVSSEventHandler, IVSSEvents
 
         // vssコメント自身は、先頭行のTrac番号(#no)を除く。
         vssComment = vssComment.Substring(vssComment.IndexOf('\n') + 1);
-        int vssVersion = vssItem.VSSVersion;
 
         try {
             RegisterTicket(vssAction, vssComment, ti, vssItem);

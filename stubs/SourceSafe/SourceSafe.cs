@@ -10,7 +10,6 @@ namespace Microsoft.VisualStudio.SourceSafe.Interop
 	{
 		public string Spec { get; set; }
 		public int VersionNumber { get; set; }
-		public int VSSVersion { get; set; }
 	}
 
 	public interface IVSSEventHandler

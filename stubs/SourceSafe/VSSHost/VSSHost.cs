@@ -18,7 +18,7 @@ namespace VSSHost
 				return 2;
 			}
 			string action = args[0], spec = args[1], comment = args.Length > 3 ? args[3] : "";
-			VSSItem item = new VSSItem { Spec = spec, VersionNumber = int.Parse(args[2]), VSSVersion = int.Parse(args[2]) };
+			VSSItem item = new VSSItem { Spec = spec, VersionNumber = int.Parse(args[2]) };
 			VSSApp app = new VSSApp();
 			new VSSLog2Trac.VSSLog2Trac().Init(app);
 
