@@ -267,10 +267,10 @@ namespace ExcelTracAddIn
             }
 	    }
 
-        private void CreateTicket(Excel.Range cells, int raw)
+        private void CreateTicket(Excel.Range cells, int row)
         {
-            string summary = ((Excel.Range)TracData.Cells[raw, FindColumn("summary")]).Text.ToString();
-            string description = ((Excel.Range)TracData.Cells[raw, FindColumn("description")]).Text.ToString();
+            string summary = ((Excel.Range)TracData.Cells[row, FindColumn("summary")]).Text.ToString();
+            string description = ((Excel.Range)TracData.Cells[row, FindColumn("description")]).Text.ToString();
 
             XmlRpcStruct attri = new XmlRpcStruct();
 
@@ -281,18 +281,18 @@ namespace ExcelTracAddIn
                 string name = item["name"].ToString();
                 if (name != "summary" && name != "description")
                 {
-                    attri[name] = ((Excel.Range)TracData.Cells[raw, FindColumn(name)]).Text.ToString();
+                    attri[name] = ((Excel.Range)TracData.Cells[row, FindColumn(name)]).Text.ToString();
                 }
             }
 
             trac.Ticket.Create(summary, description, attri);
         }
 
-        private void UpdateTicket(Excel.Range cells, int raw, string comment)
+        private void UpdateTicket(Excel.Range cells, int row, string comment)
         {
-            int id = int.Parse(((Excel.Range)TracData.Cells[raw, FindColumn("id")]).Text.ToString());
+            int id = int.Parse(((Excel.Range)TracData.Cells[row, FindColumn("id")]).Text.ToString());
 
-            Object[] ticket = (Object[])trac.Ticket.GetTicket(id);
+            Object[] ticket = trac.Ticket.GetTicket(id);
             XmlRpcStruct attri = (XmlRpcStruct)ticket[3];
             XmlRpcStruct diffattri = null;
 
@@ -303,7 +303,7 @@ namespace ExcelTracAddIn
                 // not an editable field.
                 if (name != "id" && attri.ContainsKey(name))
                 {
-                    string value = ((Excel.Range)TracData.Cells[raw, FindColumn(name)]).Text.ToString();
+                    string value = ((Excel.Range)TracData.Cells[row, FindColumn(name)]).Text.ToString();
                     // Cell display text is compared with the server value as strings, and only
                     // differences are sent. For example, if only the owner changed, diffattri
                     // holds just "owner".
